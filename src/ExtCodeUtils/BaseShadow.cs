@@ -1,0 +1,28 @@
+using System;
+
+namespace Torritix.Toad.SSMSAddin.ExtCodeUtils 
+{
+    /// <summary>
+    /// Holds the owned object only weakly, so the shadow never keeps it alive.
+    /// </summary>
+    public class BaseShadow<TOwned> 
+	{
+		public BaseShadow(TOwned townedObject)
+        {
+            wrOwned = new WeakReference(townedObject);
+        }
+        
+        public TOwned Owned 
+        {
+            get 
+            {
+                // Gives null (or default for value types) once the owned object has been
+                // collected.
+                var toOwned = (TOwned) wrOwned.Target;
+                return toOwned;
+            }
+        }
+
+        private readonly WeakReference wrOwned;
+    }
+}
