@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.Versioning;
 using Torritix.Common.Attributes;
-using Torritix.Toad.SSMSAddin.Extensions;
 using Microsoft.SqlServer.Management.UI.VSIntegration.ObjectExplorer;
 
 namespace Torritix.Toad.SSMSAddin.Explorer
