@@ -31,7 +31,7 @@ namespace SSMSHost
             Type typeAddinStarter = Assembly.LoadFrom(sAddinPath).GetType("Torritix.Toad.SSMSAddin.Addin.AddinStarter", true);
             typeAddinStarter.GetMethod("Start").Invoke(Activator.CreateInstance(typeAddinStarter), new object[] { objectExplorerService });
 
-            string sServer = asArgs.Length > 0 ? asArgs[0] : "localhost";
+            string sServer = asArgs[0];
             ExplorerHierarchy explorerHierarchy = objectExplorerControl.AddHierarchy(sServer,
                 string.Format("Data Source={0};Integrated Security=True", sServer));
             explorerHierarchy.Root.Nodes.Add(new TreeNode("..."));
