@@ -80,7 +80,7 @@ namespace Microsoft.SqlServer.Management.UI.VSIntegration.ObjectExplorer
     /// <summary>
     /// An item of a node's menu; the host clones it for the node it shows the menu of.
     /// </summary>
-    public abstract class ToolsMenuItemBase : ICloneable
+    public abstract class ToolsMenuItemBase
     {
         public string Text { get; set; }
 
