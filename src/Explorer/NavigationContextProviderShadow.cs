@@ -170,8 +170,8 @@ namespace Torritix.Toad.SSMSAddin.Explorer
                 System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
         }
 
-        public ObjectExplorerServiceShadow(Microsoft.SqlServer.Management.UI.VSIntegration.ObjectExplorer.IObjectExplorerService iexplorerHierarchy)
-            : base(iexplorerHierarchy)
+        public ObjectExplorerServiceShadow(Microsoft.SqlServer.Management.UI.VSIntegration.ObjectExplorer.IObjectExplorerService iobjectExplorerService)
+            : base(iobjectExplorerService)
         {
         }
         #endregion

@@ -33,9 +33,9 @@ namespace Torritix.Toad.SSMSAddin.Menus
         /// </summary>
         public ToolStripMenuItem Transform(Boolean bResetStream=false, TrasformSettings trasformSettings=null)
         {
-            FrameworkElement feMenuOwneeRaw = null;
+            FrameworkElement feMenuOwner = null;
 
-            return Transform(out feMenuOwneeRaw, bResetStream, trasformSettings);
+            return Transform(out feMenuOwner, bResetStream, trasformSettings);
         }
 
         internal ToolStripMenuItem Transform(out FrameworkElement feMenuOwner, Boolean bResetStream = false,
@@ -94,7 +94,7 @@ namespace Torritix.Toad.SSMSAddin.Menus
 
                 // The indexer throws if the item was not registered in AfterBeginInit; it always
                 // is for MenuItem.
-                var menuItemWpfCurrent = _dicfeToolStripItems[menuItemWpf];
+                var toolStripItemCurrent = _dicfeToolStripItems[menuItemWpf];
 
                 String sHeaderText = null;
 
@@ -103,10 +103,10 @@ namespace Torritix.Toad.SSMSAddin.Menus
                     case "Header":
                         // Header is skipped when a CommandId already set the text, so the
                         // command's name wins whatever the attribute order.
-                        if (String.IsNullOrEmpty(menuItemWpfCurrent.Text))
+                        if (String.IsNullOrEmpty(toolStripItemCurrent.Text))
                         {
                             sHeaderText = (String) xamlSetValueEventArgs.Value;
-                            menuItemWpfCurrent.Text = sHeaderText;
+                            toolStripItemCurrent.Text = sHeaderText;
 
                             // Otherwise restores the dependency-property 'Header' value if empty text, so set again
                             menuItem.Header = sHeaderText;
@@ -121,7 +121,7 @@ namespace Torritix.Toad.SSMSAddin.Menus
                         // applied later at end-init.
                         if (!_trasformSettings.IsAllItemEnabled.HasValue)
                         {
-                            menuItemWpfCurrent.Enabled = (Boolean) xamlSetValueEventArgs.Value;
+                            toolStripItemCurrent.Enabled = (Boolean) xamlSetValueEventArgs.Value;
                         }
                         break;
 
@@ -129,12 +129,12 @@ namespace Torritix.Toad.SSMSAddin.Menus
                         {
                             var enumToadExtCommands = (EnumToadExtCommands)xamlSetValueEventArgs.Value;
                             
-                            menuItemWpfCurrent.Tag = enumToadExtCommands;
+                            toolStripItemCurrent.Tag = enumToadExtCommands;
 
                             // The command's display text overrides any Header given in the XAML.
                             sHeaderText = AttributeUtils.GetStringEn(enumToadExtCommands);  // Such a CommandId dependency-property was valid
 
-                            menuItemWpfCurrent.Text = sHeaderText;
+                            toolStripItemCurrent.Text = sHeaderText;
 
                             // Should restores the dependency-property 'Header' value, but it fails already, so set again
                             menuItem.Header = sHeaderText;

@@ -16,8 +16,8 @@ namespace Torritix.Toad.SSMSAddin.ObjectExplorer
     /// </summary>
     public sealed class ObjectExplorerControlShadow : BaseShadow<TreeView>, IDisposable
     {
-        public ObjectExplorerControlShadow(TreeView iexplorerHierarchy)
-            : base(iexplorerHierarchy)
+        public ObjectExplorerControlShadow(TreeView treeView)
+            : base(treeView)
         {
         }
 
@@ -137,9 +137,9 @@ namespace Torritix.Toad.SSMSAddin.ObjectExplorer
         /// <summary>
         /// Static callback for the disposing helper, which passes the instance in.
         /// </summary>
-        private static void Dispose(ObjectExplorerControlShadow ùbjectExplorerControlShadow, Boolean bNotFromFinalizer)
+        private static void Dispose(ObjectExplorerControlShadow objectExplorerControlShadow, Boolean bNotFromFinalizer)
         {
-            ùbjectExplorerControlShadow.Dispose(bNotFromFinalizer);
+            objectExplorerControlShadow.Dispose(bNotFromFinalizer);
         }
         
 
