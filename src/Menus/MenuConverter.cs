@@ -61,7 +61,7 @@ namespace Torritix.Toad.SSMSAddin.Menus
 
             // Get tree
             
-            _toolStrinpMenuItemRoot = null;
+            _toolStripMenuItemRoot = null;
             _dicfeToolStripItems.Clear();
             _menuBaseRoot = null;
 
@@ -81,7 +81,7 @@ namespace Torritix.Toad.SSMSAddin.Menus
                 feMenuOwner = (FrameworkElement) xamlObjectWriter.Result;
             }
 
-            return _toolStrinpMenuItemRoot;
+            return _toolStripMenuItemRoot;
         }
 
         private void OnNodeSetValue(object sender, XamlSetValueEventArgs xamlSetValueEventArgs)
@@ -168,7 +168,7 @@ namespace Torritix.Toad.SSMSAddin.Menus
                 toolStripItemCurrent = new ToolStripMenuItem();
                 
                 // The last MenuBase met becomes the root.
-                _toolStrinpMenuItemRoot = (ToolStripMenuItem)toolStripItemCurrent;
+                _toolStripMenuItemRoot = (ToolStripMenuItem)toolStripItemCurrent;
                 _menuBaseRoot = (MenuBase)frameworkElementCurrent;                
             }
             
@@ -230,7 +230,7 @@ namespace Torritix.Toad.SSMSAddin.Menus
 
 
         private Stream _streamXaml;
-        private ToolStripMenuItem _toolStrinpMenuItemRoot;
+        private ToolStripMenuItem _toolStripMenuItemRoot;
         private MenuBase _menuBaseRoot;
         private TrasformSettings _trasformSettings;
 

@@ -128,7 +128,7 @@ namespace Torritix.Toad.SSMSAddin.Menus
         {
             ToolStripItem[] toolStripItems = null;
 
-            Action<ToolStripItem> actToolItemAddHanlder = null;
+            Action<ToolStripItem> actToolItemAddHandler = null;
 
             try
             {
@@ -144,7 +144,7 @@ namespace Torritix.Toad.SSMSAddin.Menus
                 // the first menu request only.
                 toolStripRoot = _menuConverter.Transform(actSubscribed, null);
 
-                actToolItemAddHanlder = (toolStripItemPar) =>
+                actToolItemAddHandler = (toolStripItemPar) =>
                 {
                     // Items whose Tag is not a command enum get no click handler but are still
                     // descended into below.
@@ -175,12 +175,12 @@ namespace Torritix.Toad.SSMSAddin.Menus
                     {
                         foreach (var toolStripItem in toolStripMenuItem.DropDownItems)
                         {
-                            actToolItemAddHanlder(toolStripItem as ToolStripItem);
+                            actToolItemAddHandler(toolStripItem as ToolStripItem);
                         }
                     }
                 };
 
-                actToolItemAddHanlder(toolStripRoot);
+                actToolItemAddHandler(toolStripRoot);
 
                 toolStripItems = toolStripRoot.DropDownItems.Cast<ToolStripItem>().ToArray();
             }

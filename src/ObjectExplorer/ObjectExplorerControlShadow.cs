@@ -40,28 +40,28 @@ namespace Torritix.Toad.SSMSAddin.ObjectExplorer
         {
             // Read by reflection each call; Owned may be null after collection, and GetValue then
             // throws.
-            IDictionary<string, IExplorerHierarchy> diExplorerHierarchisRaw =
+            IDictionary<string, IExplorerHierarchy> diExplorerHierarchiesRaw =
                 (IDictionary<string, IExplorerHierarchy>)
                 s_propertyInfoHierarchies.GetValue(Owned, null);
 
-            KeyValuePair<string, ExplorerHierarchyShadow>[] kvpsExplorerHierarchisCurrent = null;
-            KeyValuePair<string, IExplorerHierarchy>[] kvpsExplorerHierarchisNew = null;
+            KeyValuePair<string, ExplorerHierarchyShadow>[] kvpsExplorerHierarchiesCurrent = null;
+            KeyValuePair<string, IExplorerHierarchy>[] kvpsExplorerHierarchiesNew = null;
             string[] asHierarchyKeysNew = null;
 
             // Snapshots are taken only after the first sync; on the first call both stay null and
             // the short-circuit below rebuilds.
             if (_condicsExplorerHierarchies != null)
             {
-                kvpsExplorerHierarchisNew = diExplorerHierarchisRaw.ToArray();
-                kvpsExplorerHierarchisCurrent = _condicsExplorerHierarchies.ToArray();
+                kvpsExplorerHierarchiesNew = diExplorerHierarchiesRaw.ToArray();
+                kvpsExplorerHierarchiesCurrent = _condicsExplorerHierarchies.ToArray();
             }
             
             // Rebuild when there is no cache, the counts differ, or any cached key is missing or
             // wraps a different hierarchy object.
             if (_condicsExplorerHierarchies == null
-                || kvpsExplorerHierarchisCurrent.Length != kvpsExplorerHierarchisNew.Length
-                || !kvpsExplorerHierarchisCurrent.All(
-                    explorerHierarchyshadowPar =>
+                || kvpsExplorerHierarchiesCurrent.Length != kvpsExplorerHierarchiesNew.Length
+                || !kvpsExplorerHierarchiesCurrent.All(
+                    explorerHierarchyShadowPar =>
                         {
                             bool bEqual;
                             int nIndex;
@@ -70,17 +70,17 @@ namespace Torritix.Toad.SSMSAddin.ObjectExplorer
                             // visits.
                             if (asHierarchyKeysNew == null)
                             {
-                                asHierarchyKeysNew = kvpsExplorerHierarchisNew.Select(sKeyPar => sKeyPar.Key).ToArray();                                
+                                asHierarchyKeysNew = kvpsExplorerHierarchiesNew.Select(sKeyPar => sKeyPar.Key).ToArray();                                
                             }
                             
                             bool bKeyFound
-                                    = (bEqual = 0 <= (nIndex = Array.IndexOf(asHierarchyKeysNew, explorerHierarchyshadowPar.Key)));
+                                    = (bEqual = 0 <= (nIndex = Array.IndexOf(asHierarchyKeysNew, explorerHierarchyShadowPar.Key)));
 
                             if (bKeyFound)
                             {
                                 // Compares the wrapped object with the raw one; a collected weak
                                 // target gives null and forces a rebuild.
-                                bEqual = Equals(explorerHierarchyshadowPar.Value.Owned, kvpsExplorerHierarchisNew[nIndex].Value);
+                                bEqual = Equals(explorerHierarchyShadowPar.Value.Owned, kvpsExplorerHierarchiesNew[nIndex].Value);
                             }
 
                             return bEqual;
@@ -88,7 +88,7 @@ namespace Torritix.Toad.SSMSAddin.ObjectExplorer
                     )
                 )
             {
-                var ieCreateArray = diExplorerHierarchisRaw.Select(
+                var ieCreateArray = diExplorerHierarchiesRaw.Select(
                     (keyvpPar) => {
                         return new KeyValuePair<string, ExplorerHierarchyShadow>(keyvpPar.Key,
                                                                                  new ExplorerHierarchyShadow(keyvpPar.Value));
@@ -101,10 +101,10 @@ namespace Torritix.Toad.SSMSAddin.ObjectExplorer
                     = new ConcurrentDictionary<string, ExplorerHierarchyShadow>(ieCreateArray);
 
                 // Delete old hierarchies as expired
-                if (kvpsExplorerHierarchisCurrent != null)
+                if (kvpsExplorerHierarchiesCurrent != null)
                 {
                     ClearExplorerHierarchies(
-                        kvpsExplorerHierarchisCurrent.Select(
+                        kvpsExplorerHierarchiesCurrent.Select(
                         explorerHierarchyShadowPar=>explorerHierarchyShadowPar.Value));                    
                 }
             }
