@@ -61,23 +61,19 @@ namespace Torritix.Toad.SSMSAddin.Communication
 
                                              if (sMessage != null)
                                              {
-                                                 string sMessage_ = sMessage;
-
                                                  // Message boxes are marshalled to the main thread,
                                                  // because the continuation runs on a pool thread.
                                                  MainThreadHelper.BeginInvoke<string>(
-                                                     (Action<string>)(sMessagePar=>
-                                                         MessageBox.Show(sMessagePar, Constants.AppName_ToadEdition)),
-                                                     System.Windows.Threading.DispatcherPriority.Normal, sMessage_);
+                                                     sMessagePar=>
+                                                         MessageBox.Show(sMessagePar, Constants.AppName_ToadEdition),
+                                                     System.Windows.Threading.DispatcherPriority.Normal, sMessage);
                                              }
                                              else if (exceptionUnexpected != null)
                                              {
-                                                 Exception exceptionUnexpected_ = exceptionUnexpected;
-
                                                  MainThreadHelper.BeginInvoke<Exception>(
-                                                     (Action<Exception>)ExceptionNotifier.ShowMessage,
+                                                     ExceptionNotifier.ShowMessage,
                                                      System.Windows.Threading.DispatcherPriority.Normal,
-                                                     exceptionUnexpected_
+                                                     exceptionUnexpected
                                                      );
                                              }
                                          }
@@ -98,9 +94,7 @@ namespace Torritix.Toad.SSMSAddin.Communication
         
         private static bool StartToadImpl(object oParams)
         {
-            bool bResult = ToadProcess.StartToadProcess((ToadAppId) oParams);
-
-            return bResult;
+            return ToadProcess.StartToadProcess((ToadAppId) oParams);
         }
 
         private static ToadAppId s_toadAppId = default(ToadAppId);

@@ -41,13 +41,9 @@ namespace Torritix.Toad.SSMSAddin.Config
             // it, not the given path itself.
             var configuration = ConfigurationManager.OpenExeConfiguration(sConfigFileSpec);
 
-            SSMSAddinConfigurationSection sectionToadDebugger = null;
-
             // Returns null when the configuration has no SSMSAddinSettings section; the cast
             // throws if that section is of another type.
-            sectionToadDebugger = (SSMSAddinConfigurationSection)configuration.GetSection("SSMSAddinSettings");
-
-            return sectionToadDebugger;
+            return (SSMSAddinConfigurationSection)configuration.GetSection("SSMSAddinSettings");
         }
     }
 }

@@ -112,8 +112,6 @@ namespace Torritix.Toad.SSMSAddin.Explorer
 
         private void OnExplorerHierarchy_EndAsynchronousUpdate(IExplorerHierarchy explorerHierarchy,  IEnumerable<IExplorerHierarchyNode> ieNodesUpdating)
         {
-            var bSubscribed = false;
-
             // A null node list is allowed and is still forwarded unchanged to NodesUpdate
             // subscribers.
             if (ieNodesUpdating != null)
@@ -126,8 +124,6 @@ namespace Torritix.Toad.SSMSAddin.Explorer
                         ((IServiceProvider) explorerHierarchyNode).GetService(
                             typeof (Microsoft.SqlServer.Management.UI.VSIntegration.ObjectExplorer.IMenuHandler)) as
                         Microsoft.SqlServer.Management.UI.VSIntegration.ObjectExplorer.IMenuHandler;
-
-                    bSubscribed = true;
                 }
             }
 

@@ -18,8 +18,7 @@ namespace Torritix.Toad.SSMSAddin.ExtCodeUtils
             {
                 // Gives null (or default for value types) once the owned object has been
                 // collected.
-                var toOwned = (TOwned) wrOwned.Target;
-                return toOwned;
+                return (TOwned) wrOwned.Target;
             }
         }
 

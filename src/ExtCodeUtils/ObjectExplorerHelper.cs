@@ -10,17 +10,8 @@ namespace Torritix.Toad.SSMSAddin.ExtCodeUtils
         {
             // First throws InvalidOperationException when no loaded assembly has that name, so
             // callers need the Object Explorer assembly already loaded.
-            var assemblyObjectExplorer =
-                AppDomain.CurrentDomain.GetAssemblies().First(
-                    assemblyPar =>
-                        {
-                            AssemblyName assemblyNameObjectExplorer;
-
-                            return (assemblyNameObjectExplorer = assemblyPar.GetName()).Name == AssemblyName_ObjectExplorer;
-                        }
-                );
-
-            return assemblyObjectExplorer;
+            return AppDomain.CurrentDomain.GetAssemblies().First(
+                    assemblyPar => assemblyPar.GetName().Name == AssemblyName_ObjectExplorer);
         }
 
         private const string AssemblyName_ObjectExplorer = "ObjectExplorer";

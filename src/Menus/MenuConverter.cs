@@ -90,11 +90,9 @@ namespace Torritix.Toad.SSMSAddin.Menus
 
             if (menuItem != null)
             {
-                var menuItemWpf = sender as MenuItem;
-
                 // The indexer throws if the item was not registered in AfterBeginInit; it always
                 // is for MenuItem.
-                var toolStripItemCurrent = _dicfeToolStripItems[menuItemWpf];
+                var toolStripItemCurrent = _dicfeToolStripItems[menuItem];
 
                 String sHeaderText = null;
 

@@ -35,14 +35,12 @@ namespace Torritix.Toad.SSMSAddin.Menus
         {
             // The command runs through the channel manager for the Toad application id; the lambda
             // reports true once StartDBCommand returns without throwing.
-            var retVal = ToadExtCommandChannelManager.RunOperation(
+            return ToadExtCommandChannelManager.RunOperation(
                 itoadExtCommandContractPar =>
                 {
                     itoadExtCommandContractPar.StartDBCommand(enumToadExtCommands, sConnectionString, sDbName);
                     return true;
                 }, ToadStarter.ToadAppId);
-
-            return retVal;
         }
         #endregion Fields
 
@@ -120,8 +118,7 @@ namespace Torritix.Toad.SSMSAddin.Menus
         {
             // The clone copies the in-memory stream into a new buffer, so clones never share a
             // read position.
-            var itemClone = new TorritixSubmenuItem(_enumTorritixMenus, _streamXamlContextMenu);
-            return itemClone;
+            return new TorritixSubmenuItem(_enumTorritixMenus, _streamXamlContextMenu);
         }
 
         public ToolStripItem[] GetMenuItems()
@@ -138,11 +135,10 @@ namespace Torritix.Toad.SSMSAddin.Menus
                 {
                     _menuConverter = new MenuConverter(_streamXamlContextMenu);
                 }
-                var actSubscribed = true;
 
                 // The converter is built once per item and reused, so the XAML stream is parsed on
                 // the first menu request only.
-                toolStripRoot = _menuConverter.Transform(actSubscribed, null);
+                toolStripRoot = _menuConverter.Transform(true, null);
 
                 actToolItemAddHandler = (toolStripItemPar) =>
                 {

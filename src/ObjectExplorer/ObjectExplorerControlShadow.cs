@@ -31,9 +31,7 @@ namespace Torritix.Toad.SSMSAddin.ObjectExplorer
 
             // Changes are detected by reference, because the cached dictionary is only replaced
             // when the hierarchy set differs.
-            var bChanged = !ReferenceEquals(condicsExplorerHierarchiesCurrent, condicsExplorerHierarchiesOld);
-
-            return bChanged;
+            return !ReferenceEquals(condicsExplorerHierarchiesCurrent, condicsExplorerHierarchiesOld);
         }
         
         private ConcurrentDictionary<string, ExplorerHierarchyShadow> SynchronizeAndGetExplorerHierarchies()
